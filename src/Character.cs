@@ -950,7 +950,7 @@ public class Character : MonoBehaviour
 
         // Next(0, 101) returns 0–100, so the chance is 25 in 101. This side effect never kills:
         // health is floored at 1.
-        if (PerksManager.getI.passivePerk == "PASSIVE_PERK_2" && this.rnd.Next(0, 101) < 25) {
+        if (SettingsManager.getI.passivePerk == "PASSIVE_PERK_2" && this.rnd.Next(0, 101) < 25) {
             this._model.health -= foodMinus;
             if (this._model.health <= 0)
             {

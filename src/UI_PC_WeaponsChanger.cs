@@ -1,0 +1,5 @@
+/// <summary>
+/// The PC form of the weapons changer.
+/// </summary>
+public class UI_PC_WeaponsChanger : WeaponsChanger {
+}
