@@ -22,8 +22,12 @@ public static class Scenes
             floor.AddComponent<Floor>();
             GameObject left = room(floor, "room_left", -200), center = room(floor, "room_center", 0), right = room(floor, "room_right", 200);
             GameObject stairs = child(center.transform, "point_stairs", 100, 0);
-            link(left.transform.FindChild("waypoint").gameObject, center.transform.FindChild("waypoint").gameObject);
-            link(right.transform.FindChild("waypoint").gameObject, center.transform.FindChild("waypoint").gameObject);
+            foreach (GameObject side in new[] { left, right })
+            {
+                GameObject door = child(side.transform, "point_door", side == left ? 100 : -100, 0);
+                link(side.transform.FindChild("waypoint").gameObject, door);
+                link(door, center.transform.FindChild("waypoint").gameObject);
+            }
             link(stairs, center.transform.FindChild("waypoint").gameObject);
             if (previousStairs != null) link(previousStairs, center.transform.FindChild("waypoint").gameObject);
             previousStairs = stairs;

@@ -22,6 +22,10 @@ public class FightingManager : MonoBehaviour {
 
     private Character character;
 
+    private BaseSkeletonAnimation heroAnimation;
+
+    private string finishedHeroAnimation;
+
     private BaseEnemy targetEnemy;
 
     private float attackTimer;
@@ -31,6 +35,8 @@ public class FightingManager : MonoBehaviour {
     public void configurate()
     {
         character = GetComponent<Character>();
+        heroAnimation = transform.FindChild("main").GetComponent<BaseSkeletonAnimation>();
+        heroAnimation.onAnimationFinished_evnt += heroAnimationFinished;
         NotificationCenter.getI.addCallback("HeroAttackMoment", heroAttackMoment);
         NotificationCenter.getI.addCallback("heroWantToRunFromEnemy", heroWantToRunFromEnemy);
     }
@@ -49,8 +55,10 @@ public class FightingManager : MonoBehaviour {
     {
         if (!fightingIsBegin || !character.isReadyForAttack) return;
 
+        // He strikes from his stance, not while a hurt or a weapon change still plays.
         attackTimer += Time.deltaTime;
-        if (attackTimer < attackInterval) return;
+        bool isHeroFree = heroAnimation.skeletonAnimation.loop || heroAnimation.skeletonAnimation.AnimationName == finishedHeroAnimation;
+        if (attackTimer < attackInterval || !isHeroFree) return;
 
         attackTimer = 0;
         targetEnemy = getLiveEnemy();
@@ -81,6 +89,11 @@ public class FightingManager : MonoBehaviour {
 
         character.fightingIsEnded();
         targetEnemy.transform.parent.parent.GetComponent<AreaObjects>().checkForEnemies();
+    }
+
+    private void heroAnimationFinished(BaseSkeletonAnimation animation_in)
+    {
+        finishedHeroAnimation = animation_in.skeletonAnimation.AnimationName;
     }
 
     private void heroWantToRunFromEnemy(object sender_in)

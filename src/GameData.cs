@@ -23,6 +23,7 @@ public class GameData : MonoBehaviour {
         Character character = Character.getInstance();
         Transform room = level.FindChild(character.model.floor_name).FindChild(character.model.room_name);
         character.setCurrentWayPoint(room.FindChild("waypoint").gameObject);
+        character.pathfinder.targetWayPoint = room.FindChild("waypoint").gameObject;
         character.transform.position = room.FindChild("waypoint").position;
         RoomTrigger door = room.GetComponent<AreaClick>().getDoor();
         if (door != null)

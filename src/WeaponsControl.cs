@@ -59,7 +59,7 @@ public class WeaponsControl : MonoBehaviour
         // one; otherwise the new one is drawn directly.
         if (isWithWeaponNow)
         {
-            if(currentWeaponName != "hands") changeAttachmentWeapon(oldWeaponName, true);
+            if(oldWeaponName != "hands") changeAttachmentWeapon(oldWeaponName, true);
             //On weapon out
             animationGraphix.onAnimationFinished_evnt += weaponIsOut;
             animationGraphix.changeAnimation(oldWeaponType + "_hide",false,false);
