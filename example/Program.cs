@@ -58,7 +58,7 @@ public static class Program
             if (GameObject.Find("Character") != null) report();
         }
         if (GameObject.Find("Character") == null) play(1500);
-        else if (Scenes.settle(true) <= 200 && args.Length > 0) return 0;
+        else if (Scenes.settle(true) <= 200 && args.Length > 0 && GameObject.Find("Character") != null) return 0;
         report();
         return 0;
     }

@@ -74,7 +74,7 @@ public class FightingManager : MonoBehaviour {
     /// </summary>
     private void heroAttackMoment(object sender_in)
     {
-        if (targetEnemy == null || targetEnemy.isDead) return;
+        if (!fightingIsBegin || targetEnemy == null || targetEnemy.isDead) return;
 
         Dictionary<string, string> weaponDamage = WeaponsChecker.getI.getDamageForWeapon(character.weaponsControl.currentWeaponName);
         float damageMin = float.Parse(weaponDamage["damage_min"]);
