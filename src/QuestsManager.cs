@@ -261,7 +261,7 @@ public class QuestsManager : MonoBehaviour {
         }
         if (randFloor > 0)
         {
-            for (int i = floorHeroNow; i > 0; i--)
+            for (int i = floorHeroNow - 1; i > 0; i--)
             {
                 randFloor--;
                 if (randFloor <= 0)
@@ -275,7 +275,7 @@ public class QuestsManager : MonoBehaviour {
         }
         else
         {
-            for (int i = floorHeroNow; i > 0; i++)
+            for (int i = floorHeroNow + 1; i > 0; i++)
             {
                 randFloor++;
                 if (randFloor >= 0)
