@@ -5,13 +5,6 @@ using Xunit;
 
 public class FightTests : GameTest
 {
-    static void set(string table, int row, string key, string value)
-    {
-        DbObject r = (DbObject)DbManager.instance.fetch(table)[row];
-        r.setDataValue(key, value);
-        DbManager.instance.save(r);
-    }
-
     static List<string> texts()
     {
         Transform ui = GameObject.Find("UI").transform;
@@ -36,10 +29,10 @@ public class FightTests : GameTest
     [Fact]
     public void heroFightsTheEnemyOfTheRoomHeWalksInto()
     {
-        set("character", 0, "current_weapon", "knife");
-        set("character", 0, "room_name", "room_center");
-        set("quests", 1, "state", "3");
-        set("quests", 1, "a2", "enemy_r3");
+        put(row("character", "id", "1"), "current_weapon", "knife");
+        put(row("character", "id", "1"), "room_name", "room_center");
+        put(row("quests", "name", "quest_2"), "state", "3");
+        put(row("quests", "name", "quest_2"), "a2", "enemy_r3");
         bool markers = false;
         NotificationCenter.getI.addCallback("uiShowTutorialMarkers", s => markers = true);
         Character hero = fight();
@@ -70,8 +63,8 @@ public class FightTests : GameTest
     [Fact]
     public void walkingPastAHallWithALiveEnemyStopsHimThere()
     {
-        set("room_objects", 1, "room", "center");
-        set("room_objects", 1, "floor_index", "4");
+        put(row("room_objects", "name", "enemy_zombie"), "room", "center");
+        put(row("room_objects", "name", "enemy_zombie"), "floor_index", "4");
         Character hero = startHouse();
 
         Scenes.click(Scenes.find("floor_5/room_left"));
@@ -84,7 +77,7 @@ public class FightTests : GameTest
     [Fact]
     public void clickingAnotherRoomMidFightTakesAPartingStrikeThenRunsThereAfterASecond()
     {
-        set("enemies", 0, "health", "1000");
+        put(row("enemies", "name", "enemy_zombie"), "health", "1000");
         Character hero = fight();
         runSeconds(1.2f);
         bool flipped = hero.transform.FindChild("main").GetComponent<BaseSkeletonAnimation>().isFlippedX;
@@ -106,7 +99,7 @@ public class FightTests : GameTest
     [Fact]
     public void clickingALockedRoomMidFightKeepsHimFighting()
     {
-        set("enemies", 0, "health", "1000");
+        put(row("enemies", "name", "enemy_zombie"), "health", "1000");
         Character hero = fight();
 
         Scenes.click(Scenes.find("floor_2/room_right"));
@@ -124,7 +117,7 @@ public class FightTests : GameTest
     {
         Character hero = startHouse();
         foreach (float damage in new[] { 0f, 0f, 5f, 0f, 0f }) hero.attacked(damage);
-        string unlocked() => DbManager.instance.getDataFromTable("achievements", "name", "achievement_29").getDataValue("is_unlocked");
+        string unlocked() => row("achievements", "name", "achievement_29").getDataValue("is_unlocked");
 
         Assert.Equal("False", unlocked());
         hero.attacked(0);
@@ -137,7 +130,7 @@ public class FightTests : GameTest
     {
         LanguageManager.Instance.ChangeLanguage("ru");
         SavesManager.getI.difficultyLevelChanged("hard");
-        set("enemies", 0, "health", "1000");
+        put(row("enemies", "name", "enemy_zombie"), "health", "1000");
         Character hero = fight();
         runSeconds(10);
 

@@ -33,6 +33,23 @@ public abstract class GameTest
         return Character.getInstance();
     }
 
+    /// <summary>
+    /// The first row of the table whose field holds the value.
+    /// </summary>
+    protected static DbObject row(string table, string field, string value)
+    {
+        return DbManager.instance.getDataFromTable(table, field, value);
+    }
+
+    /// <summary>
+    /// Writes one value of the row and saves it.
+    /// </summary>
+    protected static void put(DbObject row_in, string key, object value)
+    {
+        row_in.setDataValue(key, value);
+        DbManager.instance.save(row_in);
+    }
+
     protected static void runSeconds(float seconds)
     {
         Engine.RunFrames((int)(seconds / Time.deltaTime));

@@ -5,14 +5,7 @@ public class NeedsTests : GameTest
 {
     static void tick(string name) { NotificationCenter.getI.postNotification(name, null); }
 
-    static void set(string table, string name, string key, string value)
-    {
-        DbObject row = DbManager.instance.getDataFromTable(table, "name", name);
-        row.setDataValue(key, value);
-        DbManager.instance.save(row);
-    }
-
-    static string perkState(string name) { return DbManager.instance.getDataFromTable("perks", "name", name).getDataValue("state"); }
+    static string perkState(string name) { return row("perks", "name", name).getDataValue("state"); }
 
     static int count(string identity)
     {
@@ -34,7 +27,7 @@ public class NeedsTests : GameTest
     {
         Character hero = startHouse();
         SettingsManager.getI.activePerk = "ACTIVE_PERK_2";
-        set("perks", "ACTIVE_PERK_2", "state", "2");
+        put(row("perks", "name", "ACTIVE_PERK_2"), "state", "2");
         tick("hungerIteration");
         Assert.Equal(99f, hero.model.food);
         Assert.Equal(100f, hero.model.health);
@@ -48,7 +41,7 @@ public class NeedsTests : GameTest
     {
         Character hero = startHouse();
         SettingsManager.getI.activePerk = "ACTIVE_PERK_1";
-        set("perks", "ACTIVE_PERK_1", "state", "92");
+        put(row("perks", "name", "ACTIVE_PERK_1"), "state", "92");
         tick("hungerIteration");
         Assert.Equal(100f, hero.model.food);
         Assert.Equal("91", perkState("ACTIVE_PERK_1"));
@@ -182,7 +175,7 @@ public class NeedsTests : GameTest
     [Fact]
     public void swapNearEnemiesHidesTheOldWeaponThenPicksTheNew()
     {
-        set("enemies", "enemy_zombie", "damage", "0");
+        put(row("enemies", "name", "enemy_zombie"), "damage", "0");
         Character hero = startHouse();
         Scenes.click(Scenes.find("floor_3/room_right"));
         while (!hero.fightingManager.fightingIsBegin) Engine.RunFrame();

@@ -19,8 +19,6 @@ public class QuestTests : GameTest
         qm.startNextQuest(0);
     }
 
-    static void put(DbObject row, string key, object value) { row.setDataValue(key, value); db.save(row); }
-    static DbObject row(string table, string key, string value) => db.getDataFromTable(table, key, value);
     static string q(string id, string key = "state") => row("quests", "id", id).getDataValue(key);
     static T at<T>(string path) where T : Component => Scenes.find(path).GetComponent<T>();
     static void go(string path) { Scenes.click(Scenes.find(path)); Scenes.settle(true); }

@@ -4,8 +4,7 @@ using Xunit;
 
 public class WalkingTests : GameTest
 {
-    static void set(DbObject row, string key, string value) { row.setDataValue(key, value); DbManager.instance.save(row); }
-    static DbObject heroRow() => DbManager.instance.getDataFromTable("character", "id", "1");
+    static DbObject heroRow() => row("character", "id", "1");
     static RoomTrigger door(string path) => Scenes.find(path).GetComponent<RoomTrigger>();
     static BaseSkeletonAnimation body(Character hero) => hero.transform.FindChild("main").GetComponent<BaseSkeletonAnimation>();
     static string anim(Character hero) => body(hero).skeletonAnimation.AnimationName;
@@ -21,10 +20,10 @@ public class WalkingTests : GameTest
     [Fact]
     public void clickWalksHeroUpTheStairsIntoTheRoom()
     {
-        set(heroRow(), "floor_name", "floor_49");
-        DbObject quest = DbManager.instance.getDataFromTable("quests", "name", "quest_1");
+        put(heroRow(), "floor_name", "floor_49");
+        DbObject quest = row("quests", "name", "quest_1");
         quest.setDataValue("state", "2");
-        set(quest, "a2", "goto_r_50");
+        put(quest, "a2", "goto_r_50");
         Character hero = startHouse();
         List<object> arrivals = posted("characterComesToRoom");
         HashSet<string> states = new HashSet<string>();
@@ -51,8 +50,8 @@ public class WalkingTests : GameTest
         Assert.True(door("floor_49/left_trigger").isOpened);
         Assert.False(door("floor_50/right_trigger").isOpened);
         Assert.True(door("floor_50/right_trigger").charIsHere);
-        Assert.Equal("finished", DbManager.instance.getDataFromTable("quests", "name", "quest_1").getDataValue("state"));
-        Assert.Equal("True", DbManager.instance.getDataFromTable("achievements", "name", "achievement_35").getDataValue("is_unlocked"));
+        Assert.Equal("finished", row("quests", "name", "quest_1").getDataValue("state"));
+        Assert.Equal("True", row("achievements", "name", "achievement_35").getDataValue("is_unlocked"));
     }
 
     [Fact]
@@ -154,7 +153,7 @@ public class WalkingTests : GameTest
     [Fact]
     public void doorOfTheRoomAheadOpensThenClosesBehindHim()
     {
-        set(heroRow(), "room_name", "room_center");
+        put(heroRow(), "room_name", "room_center");
         Character hero = startHouse();
         List<object> enemies = posted("enemyInRoom");
         RoomTrigger right = door("floor_3/right_trigger");
