@@ -22,9 +22,10 @@ public class GameData : MonoBehaviour {
 
         Character character = Character.getInstance();
         Transform room = level.FindChild(character.model.floor_name).FindChild(character.model.room_name);
-        character.setCurrentWayPoint(room.FindChild("waypoint").gameObject);
-        character.pathfinder.targetWayPoint = room.FindChild("waypoint").gameObject;
-        character.transform.position = room.FindChild("waypoint").position;
+        GameObject waypoint = room.FindChild("waypoint").gameObject;
+        character.setCurrentWayPoint(waypoint);
+        character.pathfinder.targetWayPoint = waypoint;
+        character.transform.position = waypoint.transform.position;
         RoomTrigger door = room.GetComponent<AreaClick>().getDoor();
         if (door != null)
         {
