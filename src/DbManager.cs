@@ -80,16 +80,10 @@ public class DbManager {
     }
 
     /// <summary>
-    /// Writes the row over the one with its id, adding it when the table has no such id (a row
-    /// without an id is inserted).
+    /// Writes the row over the one with its id, adding it when the table has no such id.
     /// </summary>
     public void save(DbObject dbObj)
     {
-        if (dbObj.getDataValue("id") == string.Empty)
-        {
-            insert(dbObj, true);
-            return;
-        }
         List<Dictionary<string, string>> rows = tables[dbObj.tableName];
         int index = rows.FindIndex(row => row["id"] == dbObj.getDataValue("id"));
         if (index == -1)

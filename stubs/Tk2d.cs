@@ -18,9 +18,8 @@ public class tk2dUIItem : MonoBehaviour
 public class tk2dSprite : MonoBehaviour
 {
     public Color color = Color.white;
-    public string spriteName;
 
-    public void SetSprite(string name_in) { spriteName = name_in; }
+    public void SetSprite(string name_in) { }
 }
 
 public class tk2dFontData : UnityEngine.Object

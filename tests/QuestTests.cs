@@ -159,7 +159,7 @@ public class QuestTests : GameTest
             DbObject z = row("room_objects", "id", "2");
             z.setDataValue("floor_index", f / 2);
             z.setDataValue("room", f % 2 == 0 ? "left" : "right");
-            put(z, "id", "");
+            db.insert(z, true);
         }
         startHouse();
         begin("2");

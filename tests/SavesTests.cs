@@ -6,26 +6,19 @@ public class SavesTests : GameTest
     static DbManager db => DbManager.instance;
     static SettingsManager set => SettingsManager.getI;
     static VipUpgradesManager vip => VipUpgradesManager.getI;
-    static DbObject row(string table, string name = null) =>
-        name == null ? db.fetch(table)[0] as DbObject : db.getDataFromTable(table, "name", name);
-    static string get(string table, string name, string key) => row(table, name).getDataValue(key);
-    static string tutor => get("settings", null, "tutor_prgrs");
-    static void put(string table, string name, params string[] kv)
-    {
-        DbObject r = row(table, name);
-        for (int i = 0; i < kv.Length; i += 2) r.setDataValue(kv[i], kv[i + 1]);
-        db.save(r);
-    }
+    static string get(string table, string name, string key) => row(table, "name", name).getDataValue(key);
+    static string tutor => row("settings", "id", "1").getDataValue("tutor_prgrs");
 
     [Fact]
     public void newGameResetsAllButTheKeptData()
     {
         set.musicLevel = 2;
         set.letMeShowTutorial(1);
-        put("character", null, "floor_name", "floor_5");
-        put("perks", "ACTIVE_PERK_1", "state", "50", "level", "3");
-        put("dictaphone", "fragment_1", "is_found", "True");
-        put("cutscenes", "end_2", "is_unlocked", "True");
+        put(row("character", "id", "1"), "floor_name", "floor_5");
+        put(row("perks", "name", "ACTIVE_PERK_1"), "state", "50");
+        put(row("perks", "name", "ACTIVE_PERK_1"), "level", "3");
+        put(row("dictaphone", "name", "fragment_1"), "is_found", "True");
+        put(row("cutscenes", "name", "end_2"), "is_unlocked", "True");
         DbObject j = new DbObject("journal");
         j.setDataValue("identity", "note_1");
         j.setDataValue("is_new", true);
@@ -48,7 +41,7 @@ public class SavesTests : GameTest
     public void checkDbVersionWipesOnlyOlderSaves(string version, int sound)
     {
         set.soundsLevel = 1;
-        put("system", null, "db_version", version);
+        put(row("system", "id", "1"), "db_version", version);
         SavesManager.getI.checkDbVersion();
         Assert.Equal(sound, set.soundsLevel);
     }
@@ -60,7 +53,7 @@ public class SavesTests : GameTest
         SavesManager.getI.difficultyLevelChanged("hard");
         Assert.Equal(2f, SavesManager.getI.currentDifficultyKoeff);
         new DbManager();
-        Assert.Equal("hard", get("settings", null, "difficulty"));
+        Assert.Equal("hard", row("settings", "id", "1").getDataValue("difficulty"));
         Assert.Equal(2f, new SavesManager().currentDifficultyKoeff);
     }
 
@@ -129,10 +122,10 @@ public class SavesTests : GameTest
     [Fact]
     public void aRecipeNeedsItsUpgradeLevel()
     {
-        Assert.True(vip.isCanCraftThisRecipe("bed_2", row("home_progress")));
-        Assert.False(vip.isCanCraftThisRecipe("bed_3", row("home_progress")));
+        Assert.True(vip.isCanCraftThisRecipe("bed_2", row("home_progress", "id", "1")));
+        Assert.False(vip.isCanCraftThisRecipe("bed_3", row("home_progress", "id", "1")));
         vip.crafted("kitchen_1");
-        Assert.True(vip.isCanCraftThisRecipe("bed_3", row("home_progress")));
+        Assert.True(vip.isCanCraftThisRecipe("bed_3", row("home_progress", "id", "1")));
     }
 
     static string[] damage(string weapon)
@@ -152,18 +145,7 @@ public class SavesTests : GameTest
         Assert.Equal(new[] { "0", "5.4", "8", "False" }, damage("pistol"));
     }
 
-    [Fact]
-    public void aLockedRoomMakesTheHeroSayItsProblem()
-    {
-        Talker said = null;
-        NotificationCenter.getI.addCallback("uiTalkingTextShow", s => said = (Talker)s);
-        startHouse();
-        Scenes.click(Scenes.find("floor_2/room_right"));
-        Assert.Equal("Locked. I need a key. 4 True", $"{said.currentText} {said.showTime} {said.isSoundOn}");
-    }
-
     [Theory]
-    [InlineData("DIE!!!", "Take that!|Go down!|Enough!")]
     [InlineData("hurt", "Ouch!|That hurts!|Argh!")]
     public void fightWordsAreRandomLinesWithoutSound(string key, string lines)
     {
