@@ -18,10 +18,11 @@ public class BaseEnemy : BaseInteractiveComponent {
         DbObject dbEnemy = EnemiesManager.getI.getEnemyDataByName(name);
         health = float.Parse(dbEnemy.getDataValue("health"));
         damage = float.Parse(dbEnemy.getDataValue("damage"));
+        isDead = state == "dead";
     }
 
     /// <summary>
-    /// A blow of the hero. At 0 health the enemy is dead: its row is deleted and the quests are
+    /// A blow of the hero. At 0 health the enemy is dead: its row keeps it dead and the quests are
     /// told.
     /// </summary>
     public void attacked(float damage_in)
@@ -31,7 +32,7 @@ public class BaseEnemy : BaseInteractiveComponent {
 
         health = 0;
         isDead = true;
-        DbManager.instance.delete(dbObj);
+        state = "dead";
         QuestsManager.getI.enemyKilled(this);
     }
 }

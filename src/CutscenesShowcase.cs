@@ -160,8 +160,10 @@ public class CutscenesShowcase : MonoBehaviour {
 
     void loading()
     {
-        // Unsubscribes so the cutscene's end cannot start loading a second time after a skip.
+        // Unsubscribes and stops skipping, so neither the cutscene's end after a skip nor a key
+        // after its end can start loading a second time.
         anim.state.End -= onCutsceneEnded;
+        isCanSkip = false;
         UI_PreloadOverlay.add("loading").onShowed_evnt += overlayShowed;
     }
 

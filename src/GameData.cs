@@ -31,6 +31,7 @@ public class GameData : MonoBehaviour {
         {
             door.charHere(true);
         }
+        room.GetComponent<AreaObjects>().checkForEnemies();
     }
 
     /// <summary>

@@ -15,6 +15,12 @@ public class UI_PC_SpeedSwitcher : MonoBehaviour {
         gameObject.AddComponent<tk2dUIItem>().OnDown += switchSpeed;
     }
 
+    private void Start()
+    {
+        // The hero's saved speed is the scale times 2, as Character.gameplaySpeedChanged sets it.
+        currentGameplaySpeedScale = Character.getInstance().model.moveSpeed / 2;
+    }
+
     private void switchSpeed()
     {
         int index = Array.IndexOf(speedScales, currentGameplaySpeedScale);

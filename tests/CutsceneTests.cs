@@ -58,6 +58,16 @@ public class CutsceneTests : GameTest
     }
 
     [Fact]
+    public void aKeyDuringTheGenerationDoesNotGenerateTheHouseAgain()
+    {
+        play("start_1");
+        runSeconds(2.5f);
+        pressKey();
+        playToLevel();
+        Assert.Equal(99, DbManager.instance.fetch("floors").Count);
+    }
+
+    [Fact]
     public void labelTakesTheFontOfEachLanguageUntilDestroyed()
     {
         tk2dFontData en = new tk2dFontData(), ru = new tk2dFontData();

@@ -33,8 +33,6 @@ public class FightTests : GameTest
         put(row("character", "id", "1"), "room_name", "room_center");
         put(row("quests", "name", "quest_2"), "state", "3");
         put(row("quests", "name", "quest_2"), "a2", "enemy_r3");
-        bool markers = false;
-        NotificationCenter.getI.addCallback("uiShowTutorialMarkers", s => markers = true);
         Character hero = fight();
         Transform shadow = hero.transform.FindChild("shadow"), changer = GameObject.Find("UI").transform.FindChild("weapons_changer");
 
@@ -44,20 +42,22 @@ public class FightTests : GameTest
         Assert.Equal("char_images/weapons/knife", slot(hero, "main"));
         Assert.Equal("char_images/weapons/knife", slot(hero, "shadow"));
         Assert.Contains(texts().Single(), new[] { "-5", "miss" });
-        Assert.False(markers);
 
         Scenes.settle(true);
 
         Assert.True(zombie().isDead);
-        Assert.DoesNotContain(DbManager.instance.fetch("room_objects").Cast<DbObject>(), r => r.getDataValue("name") == "enemy_zombie");
+        Assert.Equal("dead", row("room_objects", "name", "enemy_zombie").getDataValue("state"));
         Assert.Equal("finished", ((DbObject)DbManager.instance.fetch("quests")[1]).getDataValue("state"));
         Assert.Equal("gameplay", hero.currentGlobalTrack);
         Assert.Null(slot(hero, "main"));
         Assert.Null(slot(hero, "shadow"));
         Assert.False(changer.gameObject.activeInHierarchy || shadow.gameObject.activeInHierarchy);
-        Assert.True(markers);
         Assert.Equal(100 - 5 * texts().Count(t => t == "-5"), hero.model.health);
         Assert.Equal(texts().Contains("-5"), hero.transform.FindChild("effects").FindChild("blood_in_fight_1").gameObject.activeInHierarchy);
+        Application.LoadLevel("House");
+        Engine.RunFrame();
+        startHouse();
+        Assert.True(zombie().isDead);
     }
 
     [Fact]

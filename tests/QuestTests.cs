@@ -82,6 +82,16 @@ public class QuestTests : GameTest
     }
 
     [Fact]
+    public void objectsOfTheRoomHeStartsInCanBeUsedAtOnce()
+    {
+        put(row("character", "id", "1"), "floor_name", "floor_5");
+        startHouse();
+        var paper = at<BaseInteractiveComponent>(paperPath);
+        paper.GetComponent<tk2dUIItem>().SimulateHoverOver();
+        Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), paper.GetComponent<tk2dSprite>().color);
+    }
+
+    [Fact]
     public void sleepAndPaperLeavingAt51Entries()
     {
         startHouse();
@@ -162,6 +172,8 @@ public class QuestTests : GameTest
             db.insert(z, true);
         }
         startHouse();
+        for (int f = 16; f <= 25; f++)
+            at<BaseEnemy>("floor_" + f / 2 + (f % 2 == 0 ? "/room_left" : "/room_right") + "/enemies/enemy_zombie").attacked(100);
         begin("2");
         string step = q("2", "a2"), side = step[5] == 'l' ? "left" : "right";
         Engine.RunFrame();

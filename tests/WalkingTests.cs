@@ -73,24 +73,25 @@ public class WalkingTests : GameTest
     }
 
     [Fact]
-    public void speedSwitcherStepsHisWalkingSpeed()
+    public void speedSwitcherStepsOnFromHisSavedWalkingSpeed()
     {
+        put(heroRow(), "moveSpeed", "3");
         Character hero = startHouse();
         List<object> changed = posted("gameplaySpeedChanged");
         GameObject switcher = GameObject.Find("UI").transform.FindChild("speed_switcher").gameObject;
 
         Scenes.click(switcher);
         Assert.Single(changed);
-        Assert.Equal(3f, hero.model.moveSpeed);
+        Assert.Equal(4f, hero.model.moveSpeed);
         Scenes.click(Scenes.find("floor_3/room_center"));
-        Assert.Equal(-200 + 3 * 70 * Time.deltaTime, hero.transform.position.x, 3);
+        Assert.Equal(-200 + 4 * 70 * Time.deltaTime, hero.transform.position.x, 3);
 
         Scenes.click(switcher);
         Scenes.click(switcher);
         float x = hero.transform.position.x;
         Engine.RunFrame();
-        Assert.Equal(2f, hero.pathfinder.moveSpeed);
-        Assert.Equal(x + 2 * 70 * Time.deltaTime, hero.transform.position.x, 3);
+        Assert.Equal(3f, hero.pathfinder.moveSpeed);
+        Assert.Equal(x + 3 * 70 * Time.deltaTime, hero.transform.position.x, 3);
     }
 
     [Fact]
