@@ -31,7 +31,18 @@ public class GameData : MonoBehaviour {
         {
             door.charHere(true);
         }
-        room.GetComponent<AreaObjects>().checkForEnemies();
+        // Checked once Character.Start has run too: a fight there begins as on arrival.
+        Invoke("checkStartRoom", 0);
+    }
+
+    private void checkStartRoom()
+    {
+        Character character = Character.getInstance();
+        GameObject.Find("Level").transform.FindChild(character.model.floor_name).FindChild(character.model.room_name).GetComponent<AreaObjects>().checkForEnemies();
+        if (character.isNearEnemy)
+        {
+            character.fightingManager.checkEnemiesAttackFirst();
+        }
     }
 
     /// <summary>

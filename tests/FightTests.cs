@@ -61,6 +61,19 @@ public class FightTests : GameTest
     }
 
     [Fact]
+    public void aGameLeftMidFightFightsItOutOnItsNextStart()
+    {
+        put(row("character", "id", "1"), "room_name", "room_right");
+        Character hero = startHouse();
+        runSeconds(1);
+
+        Assert.True(hero.fightingManager.fightingIsBegin);
+        Assert.Contains(texts().Single(), new[] { "-5", "miss" });
+        Scenes.settle(true);
+        Assert.Equal("dead", row("room_objects", "name", "enemy_zombie").getDataValue("state"));
+    }
+
+    [Fact]
     public void walkingPastAHallWithALiveEnemyStopsHimThere()
     {
         put(row("room_objects", "name", "enemy_zombie"), "room", "center");
