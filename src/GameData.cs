@@ -8,6 +8,8 @@ using System.Collections;
 /// </summary>
 public class GameData : MonoBehaviour {
 
+    private AreaObjects startRoom;
+
     private void Start()
     {
         Transform level = GameObject.Find("Level").transform;
@@ -32,16 +34,16 @@ public class GameData : MonoBehaviour {
             door.charHere(true);
         }
         // Checked once Character.Start has run too: a fight there begins as on arrival.
+        startRoom = room.GetComponent<AreaObjects>();
         Invoke("checkStartRoom", 0);
     }
 
     private void checkStartRoom()
     {
-        Character character = Character.getInstance();
-        GameObject.Find("Level").transform.FindChild(character.model.floor_name).FindChild(character.model.room_name).GetComponent<AreaObjects>().checkForEnemies();
-        if (character.isNearEnemy)
+        startRoom.checkForEnemies();
+        if (Character.getInstance().isNearEnemy)
         {
-            character.fightingManager.checkEnemiesAttackFirst();
+            Character.getInstance().fightingManager.checkEnemiesAttackFirst();
         }
     }
 
