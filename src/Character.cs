@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class Character : MonoBehaviour
 {
@@ -942,7 +943,7 @@ public class Character : MonoBehaviour
 
     public void eat(string identity_in, bool isPoison) {
         Dictionary<string, string> item = InventoryItemsConfigsBase.getI.getConfigForItem(identity_in);
-        float foodMinus = float.Parse(item["energy"].ToString());
+        float foodMinus = float.Parse(item["energy"].ToString(), CultureInfo.InvariantCulture);
         this.model.food += foodMinus;
         this.model.removeInventoryItem(identity_in);
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// The hero's saved state. Like the settings, every property reads or writes the single
@@ -53,31 +54,31 @@ public class CharacterData : MonoBehaviour {
 
     public float moveSpeed
     {
-        get { return float.Parse(characterRow.getDataValue("moveSpeed")); }
+        get { return float.Parse(characterRow.getDataValue("moveSpeed"), CultureInfo.InvariantCulture); }
         set { setCharacterValue("moveSpeed", value); }
     }
 
     public float health
     {
-        get { return float.Parse(characterRow.getDataValue("health")); }
+        get { return float.Parse(characterRow.getDataValue("health"), CultureInfo.InvariantCulture); }
         set { setCharacterValue("health", value); }
     }
 
     public float food
     {
-        get { return float.Parse(characterRow.getDataValue("food")); }
+        get { return float.Parse(characterRow.getDataValue("food"), CultureInfo.InvariantCulture); }
         set { setCharacterValue("food", value); }
     }
 
     public float hungeFactor
     {
-        get { return float.Parse(characterRow.getDataValue("hungeFactor")); }
+        get { return float.Parse(characterRow.getDataValue("hungeFactor"), CultureInfo.InvariantCulture); }
         set { setCharacterValue("hungeFactor", value); }
     }
 
     public float hungeToHealthFactor
     {
-        get { return float.Parse(characterRow.getDataValue("hungeToHealthFactor")); }
+        get { return float.Parse(characterRow.getDataValue("hungeToHealthFactor"), CultureInfo.InvariantCulture); }
         set { setCharacterValue("hungeToHealthFactor", value); }
     }
 

@@ -146,6 +146,7 @@ public class CutscenesShowcase : MonoBehaviour {
     {
         if(isShowcase || isEnd)
         {
+            isCanSkip = false;
             // Finishing the third ending during the game quits the application.
             if(isEnd && CutscenesManager.getI.cutsceneForShow == "end_3")
             Application.Quit();

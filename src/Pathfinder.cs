@@ -22,14 +22,17 @@ public class Pathfinder :  MonoBehaviour
 
     private ArrayList movingPath = new ArrayList();
 
+    // The temp waypoints this mover made, for removeTempWaypoints.
+    private ArrayList tempWaypoints = new ArrayList();
+
     public object currentArea = null;
 
     public bool isMoving = false;
     public float moveSpeed = 0;
 
     /// <summary>
-    /// Returns false without moving when the area is null or its waypoint is already the target;
-    /// otherwise starts the coroutine and returns true.
+    /// Returns false without moving when the area is null, its waypoint is already the target or
+    /// no path leads there; otherwise starts the coroutine and returns true.
     /// </summary>
     public bool findPath(object inArea)
     {
@@ -56,11 +59,12 @@ public class Pathfinder :  MonoBehaviour
         targetWayPoint = area.transform.FindChild("waypoint").gameObject;
         GameObject newcurrentWayPoint = currentWayPoint;
 
-        // The temp object is created on every call, even when not moving; it is tagged so
-        // removeTempWaypoints can find and destroy it later.
+        // The temp object is created on every call, even when not moving; it is kept so
+        // removeTempWaypoints can destroy it later.
         GameObject tempWayPointObj = new GameObject("temp_waypoint");
 
         tempWayPointObj.tag = (this.name == "Character") ? "temp_waypoint_character" : "temp_waypoint_enemy";
+        tempWaypoints.Add(tempWayPointObj);
 
 
         // Mid-walk the character is between two waypoints, so a temporary point at its position
@@ -119,11 +123,11 @@ public class Pathfinder :  MonoBehaviour
 
         // findWay yields the path end-first, so it is reversed to walk from the start.
         movingPath.Reverse();
-        isMoving = true;
+        isMoving = movingPath.Count > 0;
 
         StartCoroutine("moving");
 
-        return (movingPath != null);
+        return isMoving;
 
     }
 
@@ -258,9 +262,9 @@ public class Pathfinder :  MonoBehaviour
                 yield return Time.deltaTime;
             }
 
-            // After an enemy stop the current waypoint is still set to the target, so the next
-            // findPath starts from there.
-            currentWayPoint = targetWayPoint;
+            // After an enemy stop the target becomes the point where he stands, so the next
+            // findPath starts from there and may lead on to the old target.
+            targetWayPoint = currentWayPoint;
             isMoving = false;
 
             if (onMovingEnded != null)
@@ -312,18 +316,16 @@ public class Pathfinder :  MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys every temp waypoint carrying this mover's tag, so temp points left by earlier
-    /// redirects are cleared as well.
+    /// Destroys every temp waypoint this mover made, so temp points left by earlier redirects are
+    /// cleared as well, and those of other movers are kept.
     /// </summary>
     private void removeTempWaypoints()
     {
-        string tagName = (this.name == "Character") ? "temp_waypoint_character" : "temp_waypoint_enemy";
-        GameObject[] tempWaypoints = GameObject.FindGameObjectsWithTag(tagName);
-
         foreach (GameObject tempWaypoint in tempWaypoints)
         {
             GameObject.Destroy(tempWaypoint);
         }
+        tempWaypoints.Clear();
     }
 
 }

@@ -144,7 +144,8 @@ public class QuestsManager : MonoBehaviour {
         // it.
         DbManager.instance.save(questData);
 
-        analizeQuest(questData);
+        if (need != "finish")
+            analizeQuest(questData);
         DbManager.instance.save(questData);
     }
 
@@ -292,16 +293,16 @@ public class QuestsManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Reads the target from the current step, such as "enemy_c5", meaning room "c" on floor 5. It
-    /// then clears that room's enemies and their rows and spawns the enemy named in the next step.
+    /// Reads the target from the current step, the "goto_r_5" that addSms wrote: room "r", floor 5.
+    /// It then clears that room's enemies and their rows and spawns the enemy named in the next step.
     /// </summary>
     private void addEnemy(DbObject questData)
     {
         // move enemy on to a new floor
         string state = "a" + Convert.ToInt32(questData.getDataValue("state"));
         string enemyNeeded = questData.getDataValue(state);
-        // The floor number starts after the 7-character "enemy_c" prefix, and the room letter is
-        // the character right after "enemy".
+        // The floor number starts after the 7-character "goto_r_" prefix, and the room letter is
+        // the character right after "goto_"; "enemy_c" and "enemy" have those lengths.
         int floorIndex = Convert.ToInt32(enemyNeeded.Substring("enemy_c".Length));
         string room = enemyNeeded.Substring("enemy".Length, 1);
         switch (room)
@@ -336,14 +337,14 @@ public class QuestsManager : MonoBehaviour {
             }
         }
 
-        Transform roomObjects = floor.FindChild("room_" + room).FindChild("enemies");
+        Transform roomObjects = floor.FindChild("room_" + room).FindChild("objects");
         int roomObjectsCount = roomObjects.childCount;
         if (roomObjectsCount != 0)
         {
             ArrayList arrListRoomObjsForDestroy = new ArrayList();
             for (int i = 0; i < roomObjectsCount; i++)
             {
-                arrListRoomObjsForDestroy.Add(enemies.GetChild(i).gameObject);
+                arrListRoomObjsForDestroy.Add(roomObjects.GetChild(i).gameObject);
             }
             for (int i = 0; i < arrListRoomObjsForDestroy.Count; i++)
             {
@@ -434,7 +435,7 @@ public class QuestsManager : MonoBehaviour {
 
     /// <summary>
     /// The current step holds the enemy name and the step before it holds the
-    /// "enemy_&lt;room&gt;&lt;floor&gt;" location. Both must match the killed enemy.
+    /// "goto_&lt;room&gt;_&lt;floor&gt;" location. Both must match the killed enemy.
     /// </summary>
     public void enemyKilled(BaseEnemy enemy)
     {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Handles the database version check, new-game resets and the difficulty multiplier.
@@ -42,7 +43,7 @@ public class SavesManager : MonoBehaviour {
 
     public void checkDbVersion()
     {
-        float dbVersion_system = float.Parse((DbManager.instance.fetch("system")[0] as DbObject).getDataValue("db_version"));
+        float dbVersion_system = float.Parse((DbManager.instance.fetch("system")[0] as DbObject).getDataValue("db_version"), CultureInfo.InvariantCulture);
 
         // Saves older than this database version are wiped instead of migrated.
         if (dbVersion_system < 0.021f)
@@ -126,6 +127,6 @@ public class SavesManager : MonoBehaviour {
     private void refreshDifficultyKoeff()
     {
         DbObject dbObjSettings = DbManager.instance.fetch("settings")[0] as DbObject;
-        _currentDifficultyKoeff = float.Parse(RandomGenerationAssistant.getI.getRandomGenerationVar("difficulty_" + dbObjSettings.getDataValue("difficulty")));
+        _currentDifficultyKoeff = float.Parse(RandomGenerationAssistant.getI.getRandomGenerationVar("difficulty_" + dbObjSettings.getDataValue("difficulty")), CultureInfo.InvariantCulture);
     }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class WeaponsChecker {
 
@@ -28,7 +29,7 @@ public class WeaponsChecker {
         float dex = System.Convert.ToInt32(Character.getInstance().model.specs.getDataValue("dexterity"));
         float str = System.Convert.ToInt32(Character.getInstance().model.specs.getDataValue("strength"));
 
-        float perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("weapon_bonus_factor"));
+        float perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("weapon_bonus_factor"), CultureInfo.InvariantCulture);
 
         Dictionary<string, string> weaponConfig = InventoryItemsConfigsBase.getI.getConfigForItem(weaponName_in);
 
@@ -80,11 +81,11 @@ public class WeaponsChecker {
             // weapon_bonus_factor.
             if (reqSkillsAmount == 2)
             {
-                perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("double_weapon_factor"));
+                perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("double_weapon_factor"), CultureInfo.InvariantCulture);
             }
             else if (reqSkillsAmount == 3)
             {
-                perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("tripple_weapon_factor"));
+                perk_factor = float.Parse(Character.getInstance().model.specs.getDataValue("tripple_weapon_factor"), CultureInfo.InvariantCulture);
             }
 
             float bonus = basePointsSum * perk_factor;

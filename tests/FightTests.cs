@@ -32,7 +32,7 @@ public class FightTests : GameTest
         put(row("character", "id", "1"), "current_weapon", "knife");
         put(row("character", "id", "1"), "room_name", "room_center");
         put(row("quests", "name", "quest_2"), "state", "3");
-        put(row("quests", "name", "quest_2"), "a2", "enemy_r3");
+        put(row("quests", "name", "quest_2"), "a2", "goto_r_3");
         Character hero = fight();
         Transform shadow = hero.transform.FindChild("shadow"), changer = GameObject.Find("UI").transform.FindChild("weapons_changer");
 
@@ -76,6 +76,7 @@ public class FightTests : GameTest
     [Fact]
     public void walkingPastAHallWithALiveEnemyStopsHimThere()
     {
+        put(row("enemies", "name", "enemy_zombie"), "health", "1000");
         put(row("room_objects", "name", "enemy_zombie"), "room", "center");
         put(row("room_objects", "name", "enemy_zombie"), "floor_index", "4");
         Character hero = startHouse();
@@ -85,6 +86,14 @@ public class FightTests : GameTest
 
         Assert.Equal("floor_4/room_center", hero.model.floor_name + "/" + hero.model.room_name);
         Assert.True(hero.fightingManager.fightingIsBegin);
+
+        // Running up from the fight, he is stopped on the hall's stairs; a second click goes on.
+        Scenes.click(Scenes.find("floor_5/room_left"));
+        Scenes.settle(false);
+        Assert.Equal("room_center", hero.model.room_name);
+        Scenes.click(Scenes.find("floor_5/room_left"));
+        Scenes.settle(false);
+        Assert.Equal("floor_5/room_left", hero.model.floor_name + "/" + hero.model.room_name);
     }
 
     [Fact]

@@ -162,15 +162,17 @@ public class QuestTests : GameTest
     }
 
     [Fact]
-    public void questEnemyReplacesRoomEnemies()
+    public void questEnemyReplacesRoomEnemiesAndTv()
     {
         for (int f = 16; f <= 25; f++)
-        {
-            DbObject z = row("room_objects", "id", "2");
-            z.setDataValue("floor_index", f / 2);
-            z.setDataValue("room", f % 2 == 0 ? "left" : "right");
-            db.insert(z, true);
-        }
+            foreach (string id in new[] { "1", "2" })
+            {
+                DbObject copy = row("room_objects", "id", id);
+                copy.setDataValue("floor_index", f / 2);
+                copy.setDataValue("room", f % 2 == 0 ? "left" : "right");
+                if (id == "1") copy.setDataValue("name", "tv");
+                db.insert(copy, true);
+            }
         startHouse();
         for (int f = 16; f <= 25; f++)
             at<BaseEnemy>("floor_" + f / 2 + (f % 2 == 0 ? "/room_left" : "/room_right") + "/enemies/enemy_zombie").attacked(100);
@@ -179,6 +181,7 @@ public class QuestTests : GameTest
         Engine.RunFrame();
         Transform enemies = Scenes.find(room(step) + "/enemies").transform;
         Assert.Equal(1, enemies.childCount);
+        Assert.Null(Scenes.find(room(step) + "/objects").transform.FindChild("tv"));
         var enemy = enemies.GetChild(0).GetComponent<BaseEnemy>();
         Assert.Equal(Convert.ToInt32(step.Substring(7)), enemy.floorNum);
         db.addEqualCriteria("floor_index", step.Substring(7));
@@ -189,6 +192,18 @@ public class QuestTests : GameTest
         Assert.Equal("3", q("2"));
         enemy.attacked(100);
         Assert.Equal("finished", q("2"));
+    }
+
+    [Fact]
+    public void aQuestEndingOnItsDeadManFinishesThere()
+    {
+        put(row("quests", "id", "4"), "a3", "");
+        startHouse();
+        begin("4");
+        qm.deadManUsed();
+        Assert.Equal("finished", q("4"));
+        phone();
+        Assert.Equal("100", exp());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -38,11 +39,13 @@ public class SavesTests : GameTest
     [Theory]
     [InlineData("0.02", 5)]
     [InlineData("0.021", 1)]
-    public void checkDbVersionWipesOnlyOlderSaves(string version, int sound)
+    public void checkDbVersionWipesOnlyOlderSavesWhateverTheCulture(string version, int sound)
     {
         set.soundsLevel = 1;
         put(row("system", "id", "1"), "db_version", version);
-        SavesManager.getI.checkDbVersion();
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { SavesManager.getI.checkDbVersion(); }
+        finally { CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; }
         Assert.Equal(sound, set.soundsLevel);
     }
 

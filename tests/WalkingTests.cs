@@ -110,10 +110,12 @@ public class WalkingTests : GameTest
     }
 
     [Fact]
-    public void clickOnHisOwnRoomLeavesHimStanding()
+    public void clickOnHisOwnRoomOrOneNoWayReachesLeavesHimStanding()
     {
         Character hero = startHouse();
+        Scenes.find("floor_3/room_right/point_door").GetComponent<WayPoint>().connectedPoints = new GameObject[0];
 
+        Scenes.click(Scenes.find("floor_3/room_right"));
         Scenes.click(Scenes.find("floor_3/room_left"));
         runSeconds(1);
         Assert.False(hero.pathfinder.isMoving);
