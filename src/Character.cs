@@ -158,6 +158,10 @@ public class Character : MonoBehaviour
         // that room is locked.
         if (this.fightingManager.fightingIsBegin) {
 
+            // A click on the room he fights in is no running away.
+            if (((GameObject)inArea).transform.FindChild("waypoint").gameObject == this.pathfinder.currentWayPoint)
+                return;
+
 			Debug.Log ("go away");
 
             this.isLockedForMoving = true;

@@ -119,11 +119,12 @@ public class FightTests : GameTest
     }
 
     [Fact]
-    public void clickingALockedRoomMidFightKeepsHimFighting()
+    public void clickingALockedRoomOrHisOwnMidFightKeepsHimFighting()
     {
         put(row("enemies", "name", "enemy_zombie"), "health", "1000");
         Character hero = fight();
 
+        Scenes.click(Scenes.find("floor_3/room_right"));
         Scenes.click(Scenes.find("floor_2/room_right"));
 
         Assert.Equal("Locked. I need a key.", hero.talker.currentText);
