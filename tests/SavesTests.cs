@@ -43,9 +43,10 @@ public class SavesTests : GameTest
     {
         set.soundsLevel = 1;
         put(row("system", "id", "1"), "db_version", version);
+        CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try { SavesManager.getI.checkDbVersion(); }
-        finally { CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(sound, set.soundsLevel);
     }
 
