@@ -57,7 +57,7 @@ public class Pathfinder :  MonoBehaviour
 
 
         targetWayPoint = area.transform.FindChild("waypoint").gameObject;
-        GameObject newcurrentWayPoint = currentWayPoint;
+        GameObject originalWayPoint = currentWayPoint;
 
         // The temp object is created on every call, even when not moving; it is kept so
         // removeTempWaypoints can destroy it later.
@@ -90,35 +90,35 @@ public class Pathfinder :  MonoBehaviour
         // Floor number comes from the name after its first six characters, e.g. a floor named
         // "floor_3" gives 3; "Home" maps to 100. First-floor rooms carry the floor name
         // themselves, other rooms take it from their parent.
-        Transform targetFloor = currentWayPoint.transform.parent;
-        if (targetFloor.name == "Home")
+        Transform startFloor = currentWayPoint.transform.parent;
+        if (startFloor.name == "Home")
             floorStartNum = 100;
         else
-            if(targetFloor.GetComponent<Floor>() != null && targetFloor.GetComponent<Floor>().isFirstFloor)
-                floorStartNum = Convert.ToInt32(targetFloor.name.Substring(6)); //house hack for second floor
+            if(startFloor.GetComponent<Floor>() != null && startFloor.GetComponent<Floor>().isFirstFloor)
+                floorStartNum = Convert.ToInt32(startFloor.name.Substring(6)); //house hack for second floor
             else
-                floorStartNum = Convert.ToInt32(targetFloor.parent.name.Substring(6));
+                floorStartNum = Convert.ToInt32(startFloor.parent.name.Substring(6));
 
         //get end floor
-        int floorEndtNum = -1;
-        Transform startFloor = targetWayPoint.transform.parent;
-        if (startFloor.name == "Home")
-            floorEndtNum = 100;
+        int floorEndNum = -1;
+        Transform targetFloor = targetWayPoint.transform.parent;
+        if (targetFloor.name == "Home")
+            floorEndNum = 100;
         else
-           if (startFloor.GetComponent<Floor>() != null && startFloor.GetComponent<Floor>().isFirstFloor)
-               floorEndtNum = Convert.ToInt32(startFloor.name.Substring(6)); //house hack for second floor
+           if (targetFloor.GetComponent<Floor>() != null && targetFloor.GetComponent<Floor>().isFirstFloor)
+               floorEndNum = Convert.ToInt32(targetFloor.name.Substring(6)); //house hack for second floor
            else
-               floorEndtNum = Convert.ToInt32(startFloor.parent.name.Substring(6));
+               floorEndNum = Convert.ToInt32(targetFloor.parent.name.Substring(6));
    
                
 
-        movingPath = currentWayPoint.GetComponent<WayPoint>().findWay(targetWayPoint, floorStartNum, floorEndtNum, null);
+        movingPath = currentWayPoint.GetComponent<WayPoint>().findWay(targetWayPoint, floorStartNum, floorEndNum, null);
         // If the path runs through the point we were heading to, starting from the temp point
         // would double back, so the search is redone from the original waypoint.
         if (movingPath.Contains(nextPoint))
         {
-            currentWayPoint = newcurrentWayPoint;
-            movingPath = currentWayPoint.GetComponent<WayPoint>().findWay(targetWayPoint, floorStartNum, floorEndtNum, null);
+            currentWayPoint = originalWayPoint;
+            movingPath = currentWayPoint.GetComponent<WayPoint>().findWay(targetWayPoint, floorStartNum, floorEndNum, null);
         }
 
         // findWay yields the path end-first, so it is reversed to walk from the start.
@@ -183,7 +183,6 @@ public class Pathfinder :  MonoBehaviour
                     checkYDirection(directionY);
 
                 //moving
-                Vector3 pointToMove = new Vector3(nextPoint.transform.position.x, nextPoint.transform.position.y, this.transform.position.z);
                 // Speed is scaled by 70 and frame time; the point is reached only when the
                 // position matches exactly, which MoveTowards guarantees once the remaining
                 // distance is under one step.
@@ -281,7 +280,7 @@ public class Pathfinder :  MonoBehaviour
     /// </summary>
     private bool checkForEnemyOnPath()
     {
-        bool isFindNoEnemyOnPath = false;
+        bool isEnemyOnPath = false;
         Debug.Log(Convert.ToInt32(targetWayPoint.transform.parent.parent.name.Substring(6)));
         Debug.Log(Convert.ToInt32(Character.getInstance().model.floor_name.Substring(6)));
         Debug.Log(Character.getInstance().model.room_name);
@@ -289,14 +288,14 @@ public class Pathfinder :  MonoBehaviour
         Debug.Log(isNearEnemy);
         if (isNearEnemy && Character.getInstance().model.room_name == "room_center" && Convert.ToInt32(targetWayPoint.transform.parent.parent.name.Substring(6)) <= Convert.ToInt32(Character.getInstance().model.floor_name.Substring(6)))
         {
-            isFindNoEnemyOnPath = true;
+            isEnemyOnPath = true;
             if (onMovingEnded != null)
                 onMovingEnded(this);
 
             removeTempWaypoints();
         }
 
-        return isFindNoEnemyOnPath;
+        return isEnemyOnPath;
 
     }
     private bool analyseIfIsNearEnemy()
