@@ -300,11 +300,11 @@ public class QuestsManager : MonoBehaviour {
     {
         // move enemy on to a new floor
         string state = "a" + Convert.ToInt32(questData.getDataValue("state"));
-        string enemyNeeded = questData.getDataValue(state);
-        // The floor number starts after the 7-character "goto_r_" prefix, and the room letter is
-        // the character right after "goto_"; "enemy_c" and "enemy" have those lengths.
-        int floorIndex = Convert.ToInt32(enemyNeeded.Substring("enemy_c".Length));
-        string room = enemyNeeded.Substring("enemy".Length, 1);
+        string gotoNeed = questData.getDataValue(state);
+        // The floor number starts after the "goto_r_" prefix, and the room letter is the
+        // character right after "goto_".
+        int floorIndex = Convert.ToInt32(gotoNeed.Substring("goto_r_".Length));
+        string room = gotoNeed.Substring("goto_".Length, 1);
         switch (room)
         {
             case "l": room = "left"; break;
@@ -381,7 +381,7 @@ public class QuestsManager : MonoBehaviour {
         // visual
         GameObject floorObj = GameObject.Find("Level").transform.FindChild("floor_" + floorIndex).gameObject;
         // The floor is activated so the new enemy object can be added under it.
-        floorObj.gameObject.SetActive(true);
+        floorObj.SetActive(true);
         GameObject.Find("GameData").GetComponent<GameData>().addRoomObject(floorObj, newEnemy, floorIndex, null);
     }
 
@@ -452,9 +452,9 @@ public class QuestsManager : MonoBehaviour {
             string state = dbObj.getDataValue("a" + dbObj.getDataValue("state"));
             if (state == enemyName)
             {
-                string objNeed = dbObj.getDataValue("a" + (Convert.ToInt32(dbObj.getDataValue("state")) - 1));
-                int floorIndex = Convert.ToInt32(objNeed.Substring("enemy_c".Length));
-                string room = objNeed.Substring("enemy".Length, 1);
+                string gotoNeed = dbObj.getDataValue("a" + (Convert.ToInt32(dbObj.getDataValue("state")) - 1));
+                int floorIndex = Convert.ToInt32(gotoNeed.Substring("goto_r_".Length));
+                string room = gotoNeed.Substring("goto_".Length, 1);
                 switch (room)
                 {
                     case "l": room = "left"; break;
