@@ -22,8 +22,6 @@ public class Character : MonoBehaviour
 
 	private string currentState;
 
-	private object currentArea;
-
     public string currentGlobalTrack = "gameplay";
 
     public DbObject takedInventoryItem;
@@ -178,8 +176,6 @@ public class Character : MonoBehaviour
 
 			return;
 		}
-
-		GameObject area = inArea as GameObject;
 
 		// Nothing changes when no path exists. Music, the weapons changer and the doors stay as
 		// they were.
@@ -801,22 +797,22 @@ public class Character : MonoBehaviour
 			textItemInfoPrefab = Resources.Load("UI/pc/ui_pc_info_text");
         }
 		
-		GameObject newExperienceText_l;
+		GameObject newInfoText_l;
 
 		if(isPoisoned) {
-			newExperienceText_l = (GameObject)Instantiate(Resources.Load("UI/pc/ui_pc_poison_text"));
+			newInfoText_l = (GameObject)Instantiate(Resources.Load("UI/pc/ui_pc_poison_text"));
 		}
 		else {
-			newExperienceText_l = (GameObject)Instantiate (textItemInfoPrefab);
+			newInfoText_l = (GameObject)Instantiate (textItemInfoPrefab);
 		}
 		
-		tk2dTextMesh experienceTextMesh_l = newExperienceText_l.transform.FindChild ("text").GetComponent<tk2dTextMesh> ();
-		experienceTextMesh_l.text = text_in;
-		experienceTextMesh_l.Commit ();
+		tk2dTextMesh infoTextMesh_l = newInfoText_l.transform.FindChild ("text").GetComponent<tk2dTextMesh> ();
+		infoTextMesh_l.text = text_in;
+		infoTextMesh_l.Commit ();
 		
-		newExperienceText_l.transform.parent = GameObject.Find ("UI").transform;
-		newExperienceText_l.transform.position = this.transform.position;
-		newExperienceText_l.transform.localPosition = new Vector3 (newExperienceText_l.transform.localPosition.x, newExperienceText_l.transform.localPosition.y);
+		newInfoText_l.transform.parent = GameObject.Find ("UI").transform;
+		newInfoText_l.transform.position = this.transform.position;
+		newInfoText_l.transform.localPosition = new Vector3 (newInfoText_l.transform.localPosition.x, newInfoText_l.transform.localPosition.y);
 	}
 
     public void addLostItemInfo(string identity) {
@@ -947,7 +943,7 @@ public class Character : MonoBehaviour
 
     public void eat(string identity_in, bool isPoison) {
         Dictionary<string, string> item = InventoryItemsConfigsBase.getI.getConfigForItem(identity_in);
-        float foodMinus = float.Parse(item["energy"].ToString(), CultureInfo.InvariantCulture);
+        float foodMinus = float.Parse(item["energy"], CultureInfo.InvariantCulture);
         this.model.food += foodMinus;
         this.model.removeInventoryItem(identity_in);
 
