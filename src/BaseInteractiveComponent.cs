@@ -19,8 +19,6 @@ public class BaseInteractiveComponent : MonoBehaviour {
 
     protected UI_PC_ClickZone clickZone;
 
-    private string _state;
-
     #region Mono Behaviour
 
     private void Awake()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using System.Collections.Generic;
 using System;
 
 /// <summary>
@@ -21,7 +20,6 @@ public class CutscenesShowcase : MonoBehaviour {
     private AsyncOperation asyncl;
     private bool isShowcase;
     private bool isEnd;
-    private static Dictionary<string, int> cg;
     /// <summary>
     /// The two arrays line up by index: a system language at index i selects the skin name at the
     /// same index in realLangs.
