@@ -41,30 +41,30 @@ public class WeaponsChecker {
         int reqSkillsAmount = 0;
         int metSkillsAmount = 0;
 
-        if (float.Parse(weaponConfig["str"].ToString()) > 0)
+        if (float.Parse(weaponConfig["str"]) > 0)
         {
             reqSkillsAmount++;
-            if (str >= float.Parse(weaponConfig["str"].ToString()))
+            if (str >= float.Parse(weaponConfig["str"]))
             {
                 basePointsSum += str;
                 metSkillsAmount++;
             }
         }
 
-        if (float.Parse(weaponConfig["dex"].ToString()) > 0)
+        if (float.Parse(weaponConfig["dex"]) > 0)
         {
             reqSkillsAmount++;
-            if (dex >= float.Parse(weaponConfig["dex"].ToString()))
+            if (dex >= float.Parse(weaponConfig["dex"]))
             {
                 basePointsSum += dex;
                 metSkillsAmount++;
             }
         }
 
-        if (float.Parse(weaponConfig["spd"].ToString()) > 0)
+        if (float.Parse(weaponConfig["spd"]) > 0)
         {
             reqSkillsAmount++;
-            if (spd >= float.Parse(weaponConfig["spd"].ToString()))
+            if (spd >= float.Parse(weaponConfig["spd"]))
             {
                 basePointsSum += spd;
                 metSkillsAmount++;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Timers;
 using System.Collections.Generic;
 
 /// <summary>
@@ -189,9 +188,8 @@ public class WeaponsControl : MonoBehaviour
 
             return;
         }
-        string textureAssetName = weaponName_in;
-        skeletonAnimation.skeleton.Data.FindSlot("weapon").AttachmentName = "char_images/weapons/" + textureAssetName;
-        shadow.skeletonAnimation.skeleton.Data.FindSlot("weapon").AttachmentName = "char_images/weapons/" + textureAssetName;
+        skeletonAnimation.skeleton.Data.FindSlot("weapon").AttachmentName = "char_images/weapons/" + weaponName_in;
+        shadow.skeletonAnimation.skeleton.Data.FindSlot("weapon").AttachmentName = "char_images/weapons/" + weaponName_in;
     }
 
     /// <summary>
