@@ -6,7 +6,7 @@ public class Bed : BaseInteractiveComponent {
     {
         base.createClickZone();
         clickZone.cursorState = "sleep";
-        clickZone.GetComponent<UI_PC_ClickZone>().specialActionState = "sleep";
+        clickZone.specialActionState = "sleep";
     }
 
     /// <summary>

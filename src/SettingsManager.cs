@@ -219,7 +219,7 @@ public class SettingsManager : MonoBehaviour {
 
         // Each digit stands for one tutorial, "0" unseen and "1" seen. tutorialID must be between
         // 0 and 3.
-        if (bitClearStr[tutorialID] == "0".ToCharArray()[0])
+        if (bitClearStr[tutorialID] == '0')
         {
             resultWannaSeeHint = true;
         }
